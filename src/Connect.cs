@@ -14,7 +14,7 @@ namespace RaltaRa.AGSync
 {
     /// <summary>The object for implementing an Add-in.</summary>
     /// <seealso class='IDTExtensibility2' />
-	public class Connect : IDTExtensibility2
+	public class Connect : IDTExtensibility2, IDTCommandTarget
 	{
 		/// <summary>Implements the constructor for the Add-in object.</summary>
 		public Connect()

@@ -175,7 +175,7 @@ namespace RaltaRa.AGSync
             {
                 foreach (AddIn item2 in ServiceCache.ExtensibilityModel.AddIns)
                 {
-                    if (item2.ProgID == "XEvents.Addin.Connect")
+                    if (item2.ProgID == "RaltaRa.AGSync.Connect")
                     {
                         return item2;
                     }
