@@ -20,56 +20,35 @@ namespace RaltaRa.AGSync
 
         private void InitializeComponent()
         {
-            this.lblReplicas = new Label();
             this.gridReplicas = new DataGridView();
-            this.lblLogins = new Label();
             this.gridLogins = new DataGridView();
-            this.lblJobs = new Label();
             this.gridJobs = new DataGridView();
             this.btnSynchronize = new Button();
             this.txtResult = new TextBox();
             this.SuspendLayout();
-            this.lblReplicas.AutoSize = true;
-            this.lblReplicas.Location = new Point(12, 9);
-            this.lblReplicas.Text = "Replicas";
-            this.gridReplicas.AllowUserToAddRows = false;
-            this.gridReplicas.Location = new Point(12, 28);
+            this.gridReplicas.Location = new Point(12, 12);
             this.gridReplicas.Name = "gridReplicas";
-            this.gridReplicas.Size = new Size(736, 110);
-            this.gridReplicas.CurrentCellDirtyStateChanged += new System.EventHandler(this.grid_CurrentCellDirtyStateChanged);
-            this.lblLogins.AutoSize = true;
-            this.lblLogins.Location = new Point(12, 146);
-            this.lblLogins.Text = "Logins";
-            this.gridLogins.AllowUserToAddRows = false;
-            this.gridLogins.Location = new Point(12, 165);
+            this.gridReplicas.Size = new Size(736, 120);
+            this.gridLogins.Location = new Point(12, 140);
             this.gridLogins.Name = "gridLogins";
             this.gridLogins.Size = new Size(736, 150);
-            this.gridLogins.CurrentCellDirtyStateChanged += new System.EventHandler(this.grid_CurrentCellDirtyStateChanged);
-            this.lblJobs.AutoSize = true;
-            this.lblJobs.Location = new Point(12, 323);
-            this.lblJobs.Text = "SQL Agent jobs";
-            this.gridJobs.AllowUserToAddRows = false;
-            this.gridJobs.Location = new Point(12, 342);
+            this.gridJobs.Location = new Point(12, 300);
             this.gridJobs.Name = "gridJobs";
             this.gridJobs.Size = new Size(736, 150);
-            this.gridJobs.CurrentCellDirtyStateChanged += new System.EventHandler(this.grid_CurrentCellDirtyStateChanged);
-            this.btnSynchronize.Location = new Point(12, 500);
+            this.btnSynchronize.Location = new Point(12, 460);
             this.btnSynchronize.Name = "btnSynchronize";
             this.btnSynchronize.Size = new Size(110, 25);
             this.btnSynchronize.Text = "Synchronize";
             this.btnSynchronize.Click += new System.EventHandler(this.btnSynchronize_Click);
-            this.txtResult.Location = new Point(12, 531);
+            this.txtResult.Location = new Point(12, 491);
             this.txtResult.Multiline = true;
             this.txtResult.Name = "txtResult";
             this.txtResult.ReadOnly = true;
             this.txtResult.ScrollBars = ScrollBars.Vertical;
             this.txtResult.Size = new Size(736, 80);
-            this.ClientSize = new Size(760, 620);
-            this.Controls.Add(this.lblReplicas);
+            this.ClientSize = new Size(760, 580);
             this.Controls.Add(this.gridReplicas);
-            this.Controls.Add(this.lblLogins);
             this.Controls.Add(this.gridLogins);
-            this.Controls.Add(this.lblJobs);
             this.Controls.Add(this.gridJobs);
             this.Controls.Add(this.btnSynchronize);
             this.Controls.Add(this.txtResult);
@@ -81,11 +60,8 @@ namespace RaltaRa.AGSync
 
         #endregion
 
-        private Label lblReplicas;
         private DataGridView gridReplicas;
-        private Label lblLogins;
         private DataGridView gridLogins;
-        private Label lblJobs;
         private DataGridView gridJobs;
         private Button btnSynchronize;
         private TextBox txtResult;

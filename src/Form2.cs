@@ -10,10 +10,7 @@ using RaltaRa.AGSync.Library;
 
 namespace RaltaRa.AGSync
 {
-    /// <summary>
-    /// Lists the group's replicas and the server's logins and agent jobs, and copies the checked
-    /// logins and jobs to the checked replicas.
-    /// </summary>
+    /// <summary>Copies the checked logins and jobs to the checked replicas of a group.</summary>
     public partial class Form2 : Form
     {
         Server _srv;
@@ -34,9 +31,8 @@ namespace RaltaRa.AGSync
             }
             catch (Exception ex)
             {
-                // the server can't be read: say so and offer nothing to copy
                 btnSynchronize.Enabled = false;
-                txtResult.Text = "Cannot read availability group " + agName + ": " + ex.Message;
+                txtResult.Text = "Cannot read " + agName + ": " + ex.Message;
                 return;
             }
             Bind(gridReplicas, _replicas, "ServerName", "AvailabilityMode", "FailoverMode", "RollupSynchronizationState");
@@ -44,22 +40,16 @@ namespace RaltaRa.AGSync
             Bind(gridJobs, _jobs, "JobName", "JobCategory", "LastModified", "IsDisabled");
         }
 
-        // An editable IsChecked box, then the given properties read-only.
+        // an IsChecked box, then the properties read-only
         static void Bind(DataGridView grid, object list, params string[] properties)
         {
-            grid.AutoGenerateColumns = false;
+            grid.AutoGenerateColumns = grid.AllowUserToAddRows = false;
             grid.Columns.Add(new DataGridViewCheckBoxColumn { DataPropertyName = "IsChecked", HeaderText = "", Width = 30 });
             foreach (string property in properties)
             {
                 grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = property, HeaderText = property, ReadOnly = true, Width = 160 });
             }
             grid.DataSource = list;
-        }
-
-        // commits a check box as soon as it is clicked
-        private void grid_CurrentCellDirtyStateChanged(object sender, EventArgs e)
-        {
-            ((DataGridView)sender).CommitEdit(DataGridViewDataErrorContexts.Commit);
         }
 
         private void btnSynchronize_Click(object sender, EventArgs e)
@@ -75,19 +65,21 @@ namespace RaltaRa.AGSync
             }
 
             // password hashes of the SQL logins, by name
-            Dictionary<string, byte[]> hashes = new Dictionary<string, byte[]>(StringComparer.OrdinalIgnoreCase);
-            DataSet ds = _srv.ConnectionContext.ExecuteWithResults("SELECT name, password_hash FROM sys.sql_logins");
-            foreach (DataRow row in ds.Tables[0].Rows)
+            Dictionary<string, byte[]> hashes = new Dictionary<string, byte[]>();
+            foreach (DataRow row in _srv.ConnectionContext.ExecuteWithResults("SELECT name, password_hash FROM sys.sql_logins").Tables[0].Rows)
             {
                 hashes[(string)row["name"]] = (byte[])row["password_hash"];
             }
 
+            // each replica with the source's credentials
+            ServerConnection source = _srv.ConnectionContext;
             txtResult.Clear();
             foreach (AGReplica replica in replicas)
             {
                 try
                 {
-                    CopyTo(ConnectTo(replica.ServerName), logins, jobs, hashes);
+                    CopyTo(source.LoginSecure ? new Server(replica.ServerName)
+                        : new Server(new ServerConnection(replica.ServerName, source.Login, source.Password)), logins, jobs, hashes);
                     txtResult.AppendText(String.Format("{0}: {1} login(s) and {2} job(s) copied.\r\n",
                         replica.ServerName, logins.Count, jobs.Count));
                 }
@@ -98,15 +90,7 @@ namespace RaltaRa.AGSync
             }
         }
 
-        // connects to a replica with the credentials used for the source
-        Server ConnectTo(string serverName)
-        {
-            ServerConnection source = _srv.ConnectionContext;
-            if (source.LoginSecure) return new Server(serverName);
-            return new Server(new ServerConnection(serverName, source.Login, source.Password));
-        }
-
-        // creates each login and job on target, dropping one of the same name first
+        // replaces the logins and jobs of the same names
         static void CopyTo(Server target, List<ServerLogin> logins, List<AgentJob> jobs, Dictionary<string, byte[]> hashes)
         {
             foreach (ServerLogin item in logins)

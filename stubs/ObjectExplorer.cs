@@ -1,6 +1,5 @@
-// Stand-in for Management Studio's Object Explorer and service cache: the explorer holds nodes
-// and the selection, and selecting a node raises CurrentContextChanged as the host does. Each node
-// type (UrnPath) has one context menu, shared by all its nodes.
+// Stand-in for Management Studio's Object Explorer and service cache: selecting a node raises
+// CurrentContextChanged; each node type (UrnPath) has one context menu, shared by its nodes.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -15,7 +14,6 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration
 {
     public static class ServiceCache
     {
-        // Set by the host when it starts.
         public static IServiceProvider ServiceProvider { get; set; }
         public static DTE2 ExtensibilityModel { get; set; }
     }
@@ -36,23 +34,21 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
         SqlConnectionInfo Connection { get; }
     }
 
-    public interface IMenuHandler
-    {
-    }
+    public interface IMenuHandler { }
 
     public interface IWinformsMenuHandler
     {
         ToolStripItem[] GetMenuItems();
     }
 
-    public abstract class ToolsMenuItemBase : ICloneable
+    public abstract class ToolsMenuItemBase
     {
         public string Text { get; set; }
         protected abstract void Invoke();
         public abstract object Clone();
     }
 
-    // A node type's context menu: its items in the order they were added.
+    // a node type's context menu
     public class HierarchyObject : IMenuHandler
     {
         public readonly List<ToolsMenuItemBase> Children = new List<ToolsMenuItemBase>();
@@ -76,9 +72,7 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer
 
     public delegate void NodesChangedEventHandler(object sender, NodesChangedEventArgs args);
 
-    public class NodesChangedEventArgs : EventArgs
-    {
-    }
+    public class NodesChangedEventArgs : EventArgs { }
 }
 
 namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.CommandContext
@@ -86,26 +80,19 @@ namespace Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.Command
     // A node, known by its context, a URN such as Server[@Name='SQL1']/AvailabilityGroup[@Name='AG1'].
     public class ObjectExplorerNode : INodeInformation
     {
-        const string NamePart = @"\[@Name='((?:[^']|'')*)'\]";
-        readonly Dictionary<string, HierarchyObject> _menus;
+        const string NamePart = @"\[@Name='([^']*)'\]";
+        internal Dictionary<string, HierarchyObject> Menus;
 
-        internal ObjectExplorerNode(string context, SqlConnectionInfo connection, Dictionary<string, HierarchyObject> menus)
-        {
-            Context = context;
-            Connection = connection;
-            _menus = menus;
-        }
-
-        public string Context { get; private set; }
-        public SqlConnectionInfo Connection { get; private set; }
+        public string Context { get; internal set; }
+        public SqlConnectionInfo Connection { get; internal set; }
         public string UrnPath { get { return Regex.Replace(Context, NamePart, ""); } }
-        public string Name { get { return Regex.Match(Context, NamePart + "$").Groups[1].Value.Replace("''", "'"); } }
+        public string Name { get { return Regex.Match(Context, NamePart + "$").Groups[1].Value; } }
 
         public object GetService(Type serviceType)
         {
             if (serviceType != typeof(IMenuHandler)) return null;
-            if (!_menus.ContainsKey(UrnPath)) _menus[UrnPath] = new HierarchyObject();
-            return _menus[UrnPath];
+            if (!Menus.ContainsKey(UrnPath)) Menus[UrnPath] = new HierarchyObject();
+            return Menus[UrnPath];
         }
     }
 
@@ -128,8 +115,7 @@ namespace Microsoft.SqlServer.Management.SqlStudio.Explorer
 {
     public class ContextService : Component
     {
-        readonly NavigationContextProvider _objectExplorerContext = new NavigationContextProvider();
-        public NavigationContextProvider ObjectExplorerContext { get { return _objectExplorerContext; } }
+        public readonly NavigationContextProvider ObjectExplorerContext = new NavigationContextProvider();
     }
 
     public class ObjectExplorerService : IObjectExplorerService
@@ -138,18 +124,16 @@ namespace Microsoft.SqlServer.Management.SqlStudio.Explorer
         readonly Dictionary<string, HierarchyObject> _menus = new Dictionary<string, HierarchyObject>();
         readonly ContextService _contextService = new ContextService();
         ObjectExplorerNode _selected;
+        public readonly Container Container = new Container();
 
         public ObjectExplorerService()
         {
-            Container = new Container();
             Container.Add(_contextService);
         }
 
-        public IContainer Container { get; private set; }
-
         public ObjectExplorerNode AddNode(string context, SqlConnectionInfo connection)
         {
-            ObjectExplorerNode node = new ObjectExplorerNode(context, connection, _menus);
+            ObjectExplorerNode node = new ObjectExplorerNode { Context = context, Connection = connection, Menus = _menus };
             _nodes.Add(node);
             return node;
         }

@@ -1,7 +1,5 @@
-// Stand-in for SMO and the SQL Servers behind it: the members the add-in calls, over in-memory
-// instances known by name (SqlInstance, loaded from a data file). A Server that no instance has
-// fails on first use, as an unreachable one does. ExecuteNonQuery records every batch and applies
-// only the statement that Job.Script() writes.
+// Stand-in for SMO and the SQL Servers behind it: in-memory instances known by name (SqlInstance).
+// A Server that no instance has fails on first use, as an unreachable one does.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,6 +8,7 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Remoting.Metadata.W3cXsd2001;
 using System.Text.RegularExpressions;
 using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
@@ -27,9 +26,7 @@ namespace Microsoft.SqlServer.Management.Common
 
     public class ConnectionFailureException : Exception
     {
-        public ConnectionFailureException(string message) : base(message)
-        {
-        }
+        public ConnectionFailureException(string message) : base(message) { }
     }
 
     public class ServerConnection
@@ -70,15 +67,14 @@ namespace Microsoft.SqlServer.Management.Common
         public DataSet ExecuteWithResults(string sqlCommand)
         {
             if (sqlCommand != "SELECT name, password_hash FROM sys.sql_logins") throw new NotSupportedException(sqlCommand);
-            DataTable table = new DataTable();
-            table.Columns.Add("name", typeof(string));
-            table.Columns.Add("password_hash", typeof(byte[]));
-            foreach (Login login in Instance.Logins)
-            {
-                if (login.LoginType == LoginType.SqlLogin) table.Rows.Add(login.Name, login.PasswordHash);
-            }
             DataSet result = new DataSet();
-            result.Tables.Add(table);
+            DataTable table = result.Tables.Add();
+            table.Columns.Add("name");
+            table.Columns.Add("password_hash", typeof(byte[]));
+            foreach (Login login in Instance.Logins.Items.Where(l => l.LoginType == LoginType.SqlLogin))
+            {
+                table.Rows.Add(login.Name, login.PasswordHash);
+            }
             return result;
         }
 
@@ -90,8 +86,8 @@ namespace Microsoft.SqlServer.Management.Common
             Match add = Job.AddJobStatement.Match(sqlCommand);
             if (add.Success)
             {
-                instance.Jobs.Add(new Job(add.Groups[1].Value.Replace("''", "'"), add.Groups[3].Value.Replace("''", "'"),
-                    add.Groups[2].Value == "1", DateTime.Now), instance);
+                instance.Jobs.Add(new Job { Name = add.Groups[1].Value.Replace("''", "'"), Category = add.Groups[3].Value.Replace("''", "'"),
+                    IsEnabled = add.Groups[2].Value == "1", DateLastModified = DateTime.Now }, instance);
             }
             return -1;
         }
@@ -100,17 +96,16 @@ namespace Microsoft.SqlServer.Management.Common
 
 namespace Microsoft.SqlServer.Management.Smo
 {
-    public enum AvailabilityReplicaAvailabilityMode { AsynchronousCommit, SynchronousCommit, Unknown }
-    public enum AvailabilityReplicaFailoverMode { Automatic, Manual, Unknown }
-    public enum AvailabilityReplicaRollupSynchronizationState { NotSynchronizing, Synchronizing, Synchronized, Unknown }
+    public enum AvailabilityReplicaAvailabilityMode { AsynchronousCommit, SynchronousCommit }
+    public enum AvailabilityReplicaFailoverMode { Automatic, Manual }
+    public enum AvailabilityReplicaRollupSynchronizationState { NotSynchronizing, Synchronizing, Synchronized }
     public enum LoginType { WindowsUser, WindowsGroup, SqlLogin }
-    [Flags]
-    public enum LoginCreateOptions { None = 0, IsHashed = 1 }
+    public enum LoginCreateOptions { None, IsHashed }
 
     // An in-memory SQL Server instance, known by name.
     public class SqlInstance
     {
-        internal static readonly Dictionary<string, SqlInstance> All = new Dictionary<string, SqlInstance>(StringComparer.OrdinalIgnoreCase);
+        public static readonly Dictionary<string, SqlInstance> All = new Dictionary<string, SqlInstance>(StringComparer.OrdinalIgnoreCase);
 
         public readonly LoginCollection Logins = new LoginCollection();
         public readonly JobCollection Jobs = new JobCollection();
@@ -120,13 +115,7 @@ namespace Microsoft.SqlServer.Management.Smo
         public readonly List<ServerConnection> Connections = new List<ServerConnection>();
         public string Name;
 
-        public static SqlInstance Get(string name)
-        {
-            return All[name];
-        }
-
-        // Replaces all instances with those of a data file (see example/servers.txt); gives the
-        // servers' connections.
+        // Replaces all instances with those of a data file (as example/servers.txt); gives the servers' connections.
         public static List<SqlConnectionInfo> Load(string path)
         {
             All.Clear();
@@ -144,26 +133,22 @@ namespace Microsoft.SqlServer.Management.Smo
                 All.TryGetValue(r[1], out instance);
                 if (r[0] == "login")
                 {
-                    instance.Logins.Add(new Login(null, r[2])
-                    {
-                        LoginType = Parse<LoginType>(r[3]), Sid = Hex(r[4]), PasswordHash = Hex(r[5]),
-                        IsDisabled = Boolean.Parse(r[6]), DateLastModified = DateTime.Parse(r[7], CultureInfo.InvariantCulture)
-                    }, instance);
+                    instance.Logins.Add(new Login(null, r[2]) { LoginType = Parse<LoginType>(r[3]), Sid = Hex(r[4]), PasswordHash = Hex(r[5]),
+                        IsDisabled = Boolean.Parse(r[6]), DateLastModified = DateTime.Parse(r[7], CultureInfo.InvariantCulture) }, instance);
                 }
-                if (r[0] == "job") instance.Jobs.Add(new Job(r[2], r[3], Boolean.Parse(r[4]), DateTime.Parse(r[5], CultureInfo.InvariantCulture)), instance);
-                // a group stands on each of its replicas that is a server here
+                if (r[0] == "job")
+                {
+                    instance.Jobs.Add(new Job { Name = r[2], Category = r[3], IsEnabled = Boolean.Parse(r[4]),
+                        DateLastModified = DateTime.Parse(r[5], CultureInfo.InvariantCulture) }, instance);
+                }
+                // a group stands with all its replicas on each of them that is a server here
                 if (r[0] != "replica" || instance == null) continue;
                 AvailabilityGroup group = new AvailabilityGroup { Name = r[2] };
                 instance.AvailabilityGroups.Add(group, instance);
-                foreach (string[] replica in records.Where(x => x[0] == "replica" && x[2] == r[2]))
+                foreach (string[] x in records.Where(x => x[0] == "replica" && x[2] == r[2]))
                 {
-                    group.AvailabilityReplicas.Add(new AvailabilityReplica
-                    {
-                        Name = replica[1],
-                        AvailabilityMode = Parse<AvailabilityReplicaAvailabilityMode>(replica[3]),
-                        FailoverMode = Parse<AvailabilityReplicaFailoverMode>(replica[4]),
-                        RollupSynchronizationState = Parse<AvailabilityReplicaRollupSynchronizationState>(replica[5])
-                    }, instance);
+                    group.AvailabilityReplicas.Add(new AvailabilityReplica { Name = x[1], AvailabilityMode = Parse<AvailabilityReplicaAvailabilityMode>(x[3]),
+                        FailoverMode = Parse<AvailabilityReplicaFailoverMode>(x[4]), RollupSynchronizationState = Parse<AvailabilityReplicaRollupSynchronizationState>(x[5]) }, instance);
                 }
             }
             return servers;
@@ -177,10 +162,7 @@ namespace Microsoft.SqlServer.Management.Smo
         // "0x" and two hex digits a byte; empty for none
         internal static byte[] Hex(string text)
         {
-            if (String.IsNullOrEmpty(text)) return null;
-            byte[] bytes = new byte[(text.Length - 2) / 2];
-            for (int i = 0; i < bytes.Length; i++) bytes[i] = Convert.ToByte(text.Substring(2 + 2 * i, 2), 16);
-            return bytes;
+            return String.IsNullOrEmpty(text) ? null : SoapHexBinary.Parse(text.Substring(2)).Value;
         }
     }
 
@@ -190,31 +172,26 @@ namespace Microsoft.SqlServer.Management.Smo
         internal SqlInstance Instance;
     }
 
-    // Named objects of one instance; names compare as SQL Server's default collation does.
+    // names compare as in SQL Server's default collation
     public class SmoCollection<T> : IEnumerable where T : NamedSmoObject
     {
-        readonly List<T> _items = new List<T>();
+        internal readonly List<T> Items = new List<T>();
 
         public T this[string name]
         {
-            get { return _items.Find(i => String.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase)); }
+            get { return Items.Find(i => String.Equals(i.Name, name, StringComparison.OrdinalIgnoreCase)); }
         }
 
         public IEnumerator GetEnumerator()
         {
-            return _items.GetEnumerator();
+            return Items.GetEnumerator();
         }
 
         internal void Add(T item, SqlInstance instance)
         {
             if (this[item.Name] != null) throw new InvalidOperationException(item.Name + " already exists on " + instance.Name + ".");
             item.Instance = instance;
-            _items.Add(item);
-        }
-
-        internal void Remove(T item)
-        {
-            _items.Remove(item);
+            Items.Add(item);
         }
     }
 
@@ -224,9 +201,7 @@ namespace Microsoft.SqlServer.Management.Smo
 
     public class Server
     {
-        public Server(string name) : this(new ServerConnection(name))
-        {
-        }
+        public Server(string name) : this(new ServerConnection(name)) { }
 
         public Server(ServerConnection serverConnection)
         {
@@ -266,7 +241,6 @@ namespace Microsoft.SqlServer.Management.Smo
         public byte[] Sid { get; set; }
         public bool IsDisabled { get; set; }
         public DateTime DateLastModified { get; set; }
-        // the stand-in's own: a SQL login's password hash
         public byte[] PasswordHash { get; set; }
 
         public void Create()
@@ -275,7 +249,7 @@ namespace Microsoft.SqlServer.Management.Smo
             _parent.Logins.Add(this, _parent.ConnectionContext.Instance);
         }
 
-        // the password is taken as the hash that IsHashed says it is
+        // takes the password as the hash that IsHashed says it is
         public void Create(string password, LoginCreateOptions options)
         {
             PasswordHash = SqlInstance.Hex(password);
@@ -284,7 +258,7 @@ namespace Microsoft.SqlServer.Management.Smo
 
         public void Drop()
         {
-            Instance.Logins.Remove(this);
+            Instance.Logins.Items.Remove(this);
         }
     }
 }
@@ -303,17 +277,9 @@ namespace Microsoft.SqlServer.Management.Smo.Agent
         internal static readonly Regex AddJobStatement = new Regex(
             @"^EXEC msdb\.dbo\.sp_add_job @job_name=N'((?:[^']|'')*)', @enabled=([01]), @category_name=N'((?:[^']|'')*)'$");
 
-        internal Job(string name, string category, bool enabled, DateTime lastModified)
-        {
-            Name = name;
-            Category = category;
-            IsEnabled = enabled;
-            DateLastModified = lastModified;
-        }
-
-        public bool IsEnabled { get; private set; }
-        public string Category { get; private set; }
-        public DateTime DateLastModified { get; private set; }
+        public bool IsEnabled { get; internal set; }
+        public string Category { get; internal set; }
+        public DateTime DateLastModified { get; internal set; }
 
         public StringCollection Script()
         {
@@ -326,7 +292,7 @@ namespace Microsoft.SqlServer.Management.Smo.Agent
 
         public void Drop()
         {
-            Instance.Jobs.Remove(this);
+            Instance.Jobs.Items.Remove(this);
         }
     }
 }

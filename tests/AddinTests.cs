@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.Design;
 using System.Linq;
 using System.Windows.Forms;
 using EnvDTE;
-using Extensibility;
 using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using Microsoft.SqlServer.Management.Smo.Agent;
@@ -13,116 +11,90 @@ using Microsoft.SqlServer.Management.UI.VSIntegration;
 using Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer;
 using Microsoft.SqlServer.Management.UI.VSIntegration.ObjectExplorer.CommandContext;
 using RaltaRa.AGSync;
+using RaltaRa.AGSync.Example;
 using RaltaRa.AGSync.Library;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The host with the servers of example/servers.txt: SQL1 (Windows) is the primary of AG1, whose
-// replicas are SQL2 (synchronous, a SQL login), SQL3 (asynchronous) and SQL4 (unreachable).
+// The example host: SQL1 (Windows) is the primary of AG1, with SQL2 (synchronous, a SQL login),
+// SQL3 (asynchronous) and SQL4 (unreachable).
 public class AddinTests
 {
     const string Group = "Server[@Name='{0}']/AvailabilityGroup[@Name='AG1']";
-    readonly ObjectExplorerService _explorer = new ObjectExplorerService();
-    readonly List<SqlConnectionInfo> _servers = SqlInstance.Load("servers.txt");
+    readonly ObjectExplorerService _explorer = Host.Start(new TreeView().Nodes);
 
-    public AddinTests()
+    List<ToolsMenuItemBase> Select(string context)
     {
-        ServiceContainer services = new ServiceContainer();
-        services.AddService(typeof(IObjectExplorerService), _explorer);
-        ServiceCache.ServiceProvider = services;
-        Array custom = new object[0];
-        new Connect().OnConnection(null, ext_ConnectMode.ext_cm_Startup, null, ref custom);
+        ObjectExplorerNode node = (ObjectExplorerNode)_explorer.FindNode(context);
+        _explorer.Select(node);
+        return ((HierarchyObject)node.GetService(typeof(IMenuHandler))).Children;
     }
 
-    // Selects the server's group node and clicks RaltaRa.com > Synchronize Uncontained Objects.
+    // RaltaRa.com > Synchronize Uncontained Objects on the server's group node
     Form2 OpenForm(string server)
     {
-        ObjectExplorerNode node = _explorer.AddNode(String.Format(Group, server), _servers.Find(s => s.ServerName == server));
-        _explorer.Select(node);
-        IWinformsMenuHandler item = (IWinformsMenuHandler)((HierarchyObject)node.GetService(typeof(IMenuHandler))).Children.Single();
+        IWinformsMenuHandler item = (IWinformsMenuHandler)Select(String.Format(Group, server)).Single();
         ((ToolStripMenuItem)item.GetMenuItems().Single()).DropDownItems[0].PerformClick();
         return Application.OpenForms.OfType<Form2>().Last();
     }
 
-    static T Find<T>(Form form, string name) where T : Control
-    {
-        return (T)form.Controls.Find(name, true).Single();
-    }
-
     [Fact]
-    public void SelectingGroupNodesAttachesTheItemOnceAndOtherNodesNothing()
+    public void LoadedAddinAttachesItsItemOnceToGroupNodesAndNothingElse()
     {
-        ObjectExplorerNode server = _explorer.AddNode("Server[@Name='SQL1']", null), group = _explorer.AddNode(String.Format(Group, "SQL1"), null);
-        _explorer.Select(server);
-        _explorer.Select(group);
-        _explorer.Select(_explorer.AddNode(String.Format(Group, "SQL2"), null));
+        List<ToolsMenuItemBase> server = Select("Server[@Name='SQL1']"), group = Select(String.Format(Group, "SQL1"));
+        Select(String.Format(Group, "SQL2"));
 
-        Assert.IsType<AGMenuItem>(((HierarchyObject)group.GetService(typeof(IMenuHandler))).Children.Single());
-        Assert.Empty(((HierarchyObject)server.GetService(typeof(IMenuHandler))).Children);
+        Assert.IsType<AGMenuItem>(group.Single());
+        Assert.Empty(server);
     }
 
     [Fact]
     public void MenuClickOpensTheFormForTheGroupWithTheNodesCredentials()
     {
-        using (Form2 form = OpenForm("SQL2"))
-        {
-            ServerConnection used = SqlInstance.Get("SQL2").Connections.Single();
-            Assert.Equal(new object[] { false, "syncadmin", "Secret#2" }, new object[] { used.LoginSecure, used.Login, used.Password });
-            Assert.EndsWith("AG1", form.Text);
-            Assert.Equal(4, Find<DataGridView>(form, "gridReplicas").Rows.Count);
-        }
+        Form2 form = OpenForm("SQL2");
+        ServerConnection used = SqlInstance.All["SQL2"].Connections.Single();
+        Assert.Equal(new object[] { false, "syncadmin", "Secret#2" }, new object[] { used.LoginSecure, used.Login, used.Password });
+        Assert.EndsWith("AG1", form.Text);
+        Assert.Equal(4, ((DataGridView)form.Controls["gridReplicas"]).Rows.Count);
     }
 
     [Fact]
     public void SynchronizeCopiesCheckedLoginsAndJobsToCheckedSecondariesAndReportsEachReplica()
     {
-        using (Form2 form = OpenForm("SQL1"))
-        {
-            ((ServerLoginCollection)Find<DataGridView>(form, "gridLogins").DataSource).ForEach(l => l.IsChecked = true);
-            ((AgentJobCollection)Find<DataGridView>(form, "gridJobs").DataSource)[1].IsChecked = true;
-            Find<Button>(form, "btnSynchronize").PerformClick();
+        Form2 form = OpenForm("SQL1");
+        ((ServerLoginCollection)((DataGridView)form.Controls["gridLogins"]).DataSource).ForEach(l => l.IsChecked = true);
+        ((AgentJobCollection)((DataGridView)form.Controls["gridJobs"]).DataSource)[1].IsChecked = true;
+        ((Button)form.Controls["btnSynchronize"]).PerformClick();
 
-            SqlInstance sql2 = SqlInstance.Get("SQL2");
-            Login app = sql2.Logins["app"], ops = sql2.Logins[@"CONTOSO\ops"];
-            Assert.Equal(new object[] { LoginType.SqlLogin, new byte[] { 0x5C, 0x3D }, new byte[] { 2, 0, 0xF0, 0x0D } }, new object[] { app.LoginType, app.Sid, app.PasswordHash });
-            Assert.Equal(new object[] { LoginType.WindowsGroup, new byte[] { 1, 5, 15 } }, new object[] { ops.LoginType, ops.Sid });
-            Job purge = sql2.Jobs["Purge 'old' history"];
-            Assert.Equal(new object[] { "[Uncategorized (Local)]", false }, new object[] { purge.Category, purge.IsEnabled });
-            Assert.Null(sql2.Jobs["Nightly backup"]);
-            Assert.True(sql2.Connections.Single().LoginSecure);
-            Assert.Empty(SqlInstance.Get("SQL3").Connections);
-            Assert.Empty(SqlInstance.Get("SQL1").Batches);
-            Assert.Equal("SQL2: 2 login(s) and 1 job(s) copied.\r\nSQL4: Failed to connect to server SQL4.\r\n", Find<TextBox>(form, "txtResult").Text);
-        }
+        SqlInstance sql2 = SqlInstance.All["SQL2"];
+        Login app = sql2.Logins["app"], ops = sql2.Logins[@"CONTOSO\ops"];
+        Job purge = sql2.Jobs["Purge 'old' history"];
+        Assert.Equal(new object[] { LoginType.SqlLogin, new byte[] { 0x5C, 0x3D }, new byte[] { 2, 0, 0xF0, 0x0D }, LoginType.WindowsGroup, new byte[] { 1, 5, 15 } },
+            new object[] { app.LoginType, app.Sid, app.PasswordHash, ops.LoginType, ops.Sid });
+        Assert.Equal(new object[] { "[Uncategorized (Local)]", false, null }, new object[] { purge.Category, purge.IsEnabled, sql2.Jobs["Nightly backup"] });
+        Assert.True(sql2.Connections.Single().LoginSecure);
+        Assert.Empty(SqlInstance.All["SQL3"].Connections);
+        Assert.Empty(SqlInstance.All["SQL1"].Batches);
+        Assert.Equal("SQL2: 2 login(s) and 1 job(s) copied.\r\nSQL4: Failed to connect to server SQL4.\r\n", form.Controls["txtResult"].Text);
     }
 
     [Fact]
     public void SynchronizeWithNothingCheckedSaysSoAndChangesNothing()
     {
-        using (Form2 form = OpenForm("SQL1"))
-        {
-            Find<Button>(form, "btnSynchronize").PerformClick();
+        Form2 form = OpenForm("SQL1");
+        ((Button)form.Controls["btnSynchronize"]).PerformClick();
 
-            Assert.StartsWith("Check a replica other than SQL1", Find<TextBox>(form, "txtResult").Text);
-            Assert.Empty(SqlInstance.Get("SQL2").Connections);
-        }
+        Assert.StartsWith("Check a replica other than SQL1", form.Controls["txtResult"].Text);
+        Assert.Empty(SqlInstance.All["SQL2"].Connections);
     }
 
     [Fact]
     public void FormSaysSoWhenTheServerCannotBeReached()
     {
-        using (Form2 form = new Form2("AG1", new Server("SQL4")))
-        {
-            Assert.EndsWith("Failed to connect to server SQL4.", Find<TextBox>(form, "txtResult").Text);
-            Assert.False(Find<Button>(form, "btnSynchronize").Enabled);
-        }
-    }
-
-    [Fact]
-    public void SystemLoginsAreLeftOut()
-    {
-        Assert.Equal(new[] { "app", @"CONTOSO\ops" }, new ServerLoginCollection(new Server("SQL1").Logins).Select(l => l.LoginName));
+        Form2 form = new Form2("AG1", new Server("SQL4"));
+        Assert.EndsWith("Failed to connect to server SQL4.", form.Controls["txtResult"].Text);
+        Assert.False(form.Controls["btnSynchronize"].Enabled);
     }
 
     [Fact]
@@ -145,16 +117,46 @@ public class AddinTests
     public void ShowUIIsAnsweredThroughTheCommandTarget()
     {
         IDTCommandTarget target = new Connect();
-        vsCommandStatus status = 0, other = 0;
-        object text = null;
-        bool handled = false, otherHandled = true;
-        target.QueryStatus("RaltaRa.AGSync.Connect.ShowUI", vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status, ref text);
-        target.QueryStatus("Other.Command", vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref other, ref text);
-        target.Exec("RaltaRa.AGSync.Connect.ShowUI", vsCommandExecOption.vsCommandExecOptionDoDefault, ref text, ref text, ref handled);
-        target.Exec("Other.Command", vsCommandExecOption.vsCommandExecOptionDoDefault, ref text, ref text, ref otherHandled);
+        string[] commands = { "RaltaRa.AGSync.Connect.ShowUI", "Other.Command" };
+        vsCommandStatus[] status = new vsCommandStatus[2];
+        bool[] handled = { false, true };
+        object none = null;
+        for (int i = 0; i < 2; i++)
+        {
+            target.QueryStatus(commands[i], vsCommandStatusTextWanted.vsCommandStatusTextWantedNone, ref status[i], ref none);
+            target.Exec(commands[i], vsCommandExecOption.vsCommandExecOptionDoDefault, ref none, ref none, ref handled[i]);
+        }
 
-        Assert.Equal(new object[] { vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported, (vsCommandStatus)0, true, false },
-            new object[] { status, other, handled, otherHandled });
+        Assert.Equal(new[] { vsCommandStatus.vsCommandStatusEnabled | vsCommandStatus.vsCommandStatusSupported, (vsCommandStatus)0 }, status);
+        Assert.Equal(new[] { true, false }, handled);
+    }
+
+    [Fact]
+    public void OpenWindowsAreFoundByCaption()
+    {
+        Window events = AutomationObject.AddWindow(ServiceCache.ExtensibilityModel, "Extended Events Information", "{B}", null);
+        AutomationObject.AddWindow(ServiceCache.ExtensibilityModel, "Object Explorer", "{A}", null);
+
+        Assert.Same(events, SSMSAddinHelper.XEventSessionExplorer);
+        Assert.Equal("{A}", SSMSAddinHelper.GetOpenWindow("Object Explorer").ObjectKind);
+        Assert.Null(SSMSAddinHelper.GetOpenWindow("Query 1"));
+    }
+
+    [Fact]
+    public void ToolWindowsAreCreatedDockedAndVisibleForTheCurrentAddin()
+    {
+        AutomationObject.AddAddIn(ServiceCache.ExtensibilityModel, "Other.Connect");
+        Guid position = new Guid(SSMSAddinHelper.ToolWindowGuids[0]);
+
+        Window byType = SSMSAddinHelper.CreateToolWindow("RaltaRa.AGSync.AGMenuItem", position, "Sync");
+        Window byProgId = SSMSAddinHelper.CreateToolWindow(position, "Add-in");
+
+        Assert.Equal(new object[] { "Sync", "{" + position + "}", true, false, "vsWindowTypeDocument" },
+            new object[] { byType.Caption, byType.ObjectKind, byType.Visible, byType.IsFloating, byType.Kind });
+        Assert.IsType<AGMenuItem>(byType.Object);
+        Assert.Null(SSMSAddinHelper.CreateToolWindow("RaltaRa.AGSync.Missing", position, "None"));
+        Assert.True(byProgId.Visible);
+        Assert.IsType<Connect>(byProgId.Object);
     }
 
     [Fact]
