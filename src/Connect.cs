@@ -24,7 +24,7 @@ namespace RaltaRa.AGSync
 		DTE2 _applicationObject;
 		AddIn _addInInstance;
 
-        private HierarchyObject _tableMenu = null;
+        private HierarchyObject _agMenu = null;
         /// <summary>
         /// Matches a URN of exactly one table under one database under one server, with each
         /// bracketed name holding no ']'.
@@ -43,10 +43,10 @@ namespace RaltaRa.AGSync
             _applicationObject = (DTE2)application;
             _addInInstance = (AddIn)addInInst;
 
-            ObjectExplorerService oct = (ObjectExplorerService)SSMSAddinHelper.ObjectExplorer;
+            ObjectExplorerService objectExplorer = (ObjectExplorerService)SSMSAddinHelper.ObjectExplorer;
             // Takes the first component of the explorer's container as the ContextService; a
             // different component order there would fail this cast during load.
-            ContextService service = (ContextService)oct.Container.Components[0];
+            ContextService service = (ContextService)objectExplorer.Container.Components[0];
             // Every selection change in Object Explorer runs the handler below, which is where the
             // menu gets attached.
             service.ObjectExplorerContext.CurrentContextChanged +=
@@ -75,20 +75,18 @@ namespace RaltaRa.AGSync
                 {
 
                     // The menu is attached only once, on the first availability-group node seen;
-                    // _tableMenu stays set, so later selections add no duplicate entry.
-                    if (_tableMenu == null && nodeInfo.UrnPath == "Server/AvailabilityGroup")
+                    // _agMenu stays set, so later selections add no duplicate entry.
+                    if (_agMenu == null && nodeInfo.UrnPath == "Server/AvailabilityGroup")
                     {
-                        AGMenuItem menuTable = new AGMenuItem();
+                        AGMenuItem menuItem = new AGMenuItem();
                         // The node's IMenuHandler service is cast to HierarchyObject, so the new
                         // item lands in this node's context menu.
-                        _tableMenu = (HierarchyObject)nodeInfo.GetService(
+                        _agMenu = (HierarchyObject)nodeInfo.GetService(
                             typeof(IMenuHandler));
                         // An empty key is passed; the item shows under its own Text.
-                        _tableMenu.AddChild(String.Empty, menuTable);
+                        _agMenu.AddChild(String.Empty, menuItem);
                   
                     }
-
-                    String rootName = nodeInfo.Name;
                 }
             }
             catch (Exception)
@@ -138,11 +136,11 @@ namespace RaltaRa.AGSync
 			// status unchanged.
 			if(neededText == vsCommandStatusTextWanted.vsCommandStatusTextWantedNone)
 			{
-                if ((commandName == "RaltaRa.AGSync.Connect.ShowUI"))
+                if (commandName == "RaltaRa.AGSync.Connect.ShowUI")
                 {
                     // ShowUI is reported enabled and supported so the host lets it run.
                     status =
-                        (vsCommandStatus)vsCommandStatus.vsCommandStatusEnabled |
+                        vsCommandStatus.vsCommandStatusEnabled |
                         vsCommandStatus.vsCommandStatusSupported;
                 }
             }
@@ -162,7 +160,7 @@ namespace RaltaRa.AGSync
 			handled = false;
 			if(executeOption == vsCommandExecOption.vsCommandExecOptionDoDefault)
 			{
-                if ((commandName == "RaltaRa.AGSync.Connect.ShowUI"))
+                if (commandName == "RaltaRa.AGSync.Connect.ShowUI")
                 {
                     // ShowUI is marked handled but does nothing else.
                     handled = true;
