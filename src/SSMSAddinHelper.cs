@@ -17,26 +17,26 @@ namespace RaltaRa.AGSync
         /// Writes "0x" then two uppercase hex digits per byte, so {0x1F, 0xA0} gives "0x1FA0". An
         /// empty array gives just "0x".
         /// </summary>
-        public static string HexStr(byte[] p)
+        public static string HexStr(byte[] bytes)
         {
             // Two chars per byte plus two for the "0x" prefix.
-            char[] array = new char[p.Length * 2 + 2];
-            array[0] = '0';
-            array[1] = 'x';
+            char[] chars = new char[bytes.Length * 2 + 2];
+            chars[0] = '0';
+            chars[1] = 'x';
             byte b;
             int i = 0;
-            int num = 2;
-            // The loop advances num once here and once in the body, so each byte fills two slots.
-            for(; i < p.Length; i++, num++)
+            int position = 2;
+            // The loop advances position once here and once in the body, so each byte fills two slots.
+            for(; i < bytes.Length; i++, position++)
             {
-                b = (byte)(p[i] >> 4);
+                b = (byte)(bytes[i] >> 4);
                 // Adding 0x37 maps 10..15 to 'A'..'F'; adding 0x30 maps 0..9 to '0'..'9'.
-                array[num] = (char)((b > 9) ? (b + 0x37) : (b + 0x30));
-                b = (byte)(p[i] & 0xf);
-                num++;
-                array[num] = (char)((b > 9) ? (b + 0x37) : (b + 0x30));
+                chars[position] = (char)((b > 9) ? (b + 0x37) : (b + 0x30));
+                b = (byte)(bytes[i] & 0xf);
+                position++;
+                chars[position] = (char)((b > 9) ? (b + 0x37) : (b + 0x30));
             }
-            return new string(array);
+            return new string(chars);
         }
 
         public static readonly string[] ToolWindowGuids = new string[]
@@ -85,12 +85,12 @@ namespace RaltaRa.AGSync
         {
             get
             {
-                int num;
-                INodeInformation[] array;
-                ObjectExplorer.GetSelectedNodes(out num, out array);
-                if (num > 0)
+                int count;
+                INodeInformation[] nodes;
+                ObjectExplorer.GetSelectedNodes(out count, out nodes);
+                if (count > 0)
                 {
-                    return array[0];
+                    return nodes[0];
                 }
                 return null;
             }
@@ -102,8 +102,7 @@ namespace RaltaRa.AGSync
         /// </summary>
         public static EnvDTE.Window GetOpenWindow(string name)
         {
-            EnvDTE.Windows win = ServiceCache.ExtensibilityModel.Windows;
-            foreach (EnvDTE.Window item in win)
+            foreach (EnvDTE.Window item in ServiceCache.ExtensibilityModel.Windows)
             {
                 if (item.Caption == name) return item;
                 System.Diagnostics.Debug.WriteLine(String.Format("{0} - {1}", item.Caption, item.ObjectKind));
@@ -122,19 +121,17 @@ namespace RaltaRa.AGSync
             if (win2 != null)
             {
                 EnvDTE.Window win;
-                object missingObject = ServiceCache.ExtensibilityModel.ActiveDocument;
-                object TypeGUID = ServiceCache.ExtensibilityModel.ActiveDocument;
-                System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
+                object controlObject = ServiceCache.ExtensibilityModel.ActiveDocument;
                 try
                 {
                      // The GUID string must be wrapped in braces for CreateToolWindow2.
-                     win = win2.CreateToolWindow2(CurrentAddin as AddIn, System.Reflection.Assembly.GetExecutingAssembly().Location,
-                        typeName, caption, '{' + uiTypeGuid.ToString() + '}', ref TypeGUID);
+                     win = win2.CreateToolWindow2(CurrentAddin, System.Reflection.Assembly.GetExecutingAssembly().Location,
+                        typeName, caption, '{' + uiTypeGuid.ToString() + '}', ref controlObject);
                     win.Visible = true;
                     win.IsFloating = false;
                     // Docks the window as a document tab rather than a floating tool window.
                     win.SetKind(vsWindowType.vsWindowTypeDocument);
-                    return (EnvDTE.Window)win;
+                    return win;
                 }
                 catch (Exception)
                 {
@@ -154,10 +151,9 @@ namespace RaltaRa.AGSync
 
             if (win2 != null)
             {
-                AddIn addin = CurrentAddin as AddIn;
+                AddIn addin = CurrentAddin;
                 Window win;
                 object missingObject = ServiceCache.ExtensibilityModel.ActiveDocument;
-                System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
                 win = win2.CreateToolWindow(addin, addin.ProgID, caption, '{' + uiTypeGuid.ToString() + '}',
                     ref missingObject);
                 win.Visible = true;
@@ -173,11 +169,11 @@ namespace RaltaRa.AGSync
         {
             get
             {
-                foreach (AddIn item2 in ServiceCache.ExtensibilityModel.AddIns)
+                foreach (AddIn addin in ServiceCache.ExtensibilityModel.AddIns)
                 {
-                    if (item2.ProgID == "RaltaRa.AGSync.Connect")
+                    if (addin.ProgID == "RaltaRa.AGSync.Connect")
                     {
-                        return item2;
+                        return addin;
                     }
                 }
                 return null;
