@@ -42,6 +42,6 @@ namespace RaltaRa.AGSync.Library
         /// Builds a dictionary on every lookup. It throws KeyNotFoundException for an unknown name
         /// and ArgumentException if two replicas share a name.
         /// </summary>
-        public new AGReplica this[string name] { get { return this.ToDictionary(n => n.ServerName, n => n)[name]; } }
+        public AGReplica this[string name] { get { return this.ToDictionary(n => n.ServerName, n => n)[name]; } }
     }
 }

@@ -26,7 +26,7 @@ namespace RaltaRa.AGSync.Library
         /// Formats with the current culture's general date/time pattern, so the text differs
         /// between locales.
         /// </summary>
-        public string LastModified { get { DateTime dt = _job.DateLastModified; return dt.ToString("G"); } }
+        public string LastModified { get { return _job.DateLastModified.ToString("G"); } }
         /// <summary>
         /// Inverts IsEnabled so the grid can show a disabled flag.
         /// </summary>

@@ -22,7 +22,7 @@ namespace RaltaRa.AGSync.Library
         public bool IsChecked { get { return _isChecked; } set { _isChecked = value; }  }
 
         public string LoginName { get { return this._login.Name; } }
-        public string LastModified { get { DateTime dt = _login.DateLastModified; return dt.ToString("G"); } }
+        public string LastModified { get { return _login.DateLastModified.ToString("G"); } }
         public bool IsDisabled { get { return _login.IsDisabled; } }
     }
 
@@ -32,8 +32,6 @@ namespace RaltaRa.AGSync.Library
         {
             foreach (Login login in logins)
             {
-                bool sysObject = login.Name.StartsWith("##");
-                bool serviceAccount = login.Name.StartsWith("NT SERVICE");
                 // Skips "##" logins, sa, and logins starting with "NT SERVICE" or "NT AUTHORITY",
                 // so they are never offered as items. These matches are case-sensitive.
                 if (login.Name.StartsWith("##") || login.Name == "sa" || login.Name.StartsWith("NT SERVICE") || login.Name.StartsWith("NT AUTHORITY")) continue;
